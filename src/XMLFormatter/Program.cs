@@ -192,7 +192,7 @@ namespace XMLFormatter
 
             // Takes the last folder name of the exe's directory, e.g. "C:\Tools\Data" gives
             // "Data". A drive root like "C:\" gives "" and falls to the branch without a suffix.
-            directorySeparatorSignRemoved = ((globalPath.Split('\\')).ToList()).Last();
+            directorySeparatorSignRemoved = ((globalPath.Split(Path.DirectorySeparatorChar)).ToList()).Last();
 
             // parameter.Substring(1) drops the leading '/', so "/all" in folder "Data" becomes
             // "all_Data.lnk" on the desktop.
