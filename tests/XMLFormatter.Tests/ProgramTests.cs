@@ -9,14 +9,21 @@ namespace XMLFormatter.Tests
     /// Runs the built XMLFormatter.exe under Mono as its users do: copied into a new folder of
     /// XML files, started there with standard input closed.
     /// </summary>
-    public class ProgramTests
+    public class ProgramTests : IDisposable
     {
+        private readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+
         private const string messy = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<root><a x=\"1\"><c /></a></root>";
         private const string messyFormatted = "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<root>\n  <a x=\"1\">\n    <c/>\n  </a>\n</root>\n";
 
-        private static string newFolder(string name = "Data")
+        public void Dispose()
         {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), name);
+            Directory.Delete(root, true);
+        }
+
+        private string newFolder(string name = "Data")
+        {
+            string folder = Path.Combine(root, name);
             Directory.CreateDirectory(folder);
             File.Copy(Path.Combine(AppContext.BaseDirectory, "XMLFormatter.exe"), Path.Combine(folder, "XMLFormatter.exe"));
             return folder;
