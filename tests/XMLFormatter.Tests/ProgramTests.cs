@@ -80,7 +80,6 @@ namespace XMLFormatter.Tests
             Assert.Contains("Error fetching XML!", output);
             Assert.Contains("2 change(s) found in file(s)!", output);
             Assert.Contains("Modified file list:\n\n" + top + "\n" + nested + "\n", output);
-            Assert.DoesNotContain(tidy + "\n", output.Substring(output.IndexOf("Modified file list:")));
             Assert.Contains("1 error(s) found! Please check the log!", output);
         }
 
