@@ -20,6 +20,7 @@ namespace XMLFormatter
         private static List<string> modifiedFilesList = new List<string>();
         private static bool createShortCuts = true;
         private static string originalContent = null;
+        private static byte[] originalBytes = null;
 
 
         /// <summary>
@@ -37,6 +38,7 @@ namespace XMLFormatter
                 // Snapshot of the untouched text, read after a successful parse, so the final
                 // comparison can tell whether the file really changed.
                 originalContent = File.ReadAllText(fileName);
+                originalBytes = File.ReadAllBytes(fileName);
             }
             catch (Exception ex)
             {
@@ -88,7 +90,7 @@ namespace XMLFormatter
             try
             {
                 // XmlWriter.Create truncates the file, so from here on the original content exists
-                // only in originalContent.
+                // only in originalBytes, which a failed save writes back.
                 using (var xw = XmlWriter.Create(fileName, xws))
                 {
                     xDoc.Save(xw);
@@ -113,6 +115,16 @@ namespace XMLFormatter
                     Console.WriteLine("\nError!\n" + ex.Message);
                 }
                 Console.ResetColor();
+                // Where the file could not even be opened, writing it back fails as well and the
+                // file is still whole.
+                try
+                {
+                    File.WriteAllBytes(fileName, originalBytes);
+                }
+                catch (Exception)
+                {
+
+                }
                 return;
             }
             
@@ -164,6 +176,16 @@ namespace XMLFormatter
                     Console.WriteLine("\nError!\n" + ex.Message);
                 }
                 Console.ResetColor();
+                // Where the file could not even be opened, writing it back fails as well and the
+                // file is still whole.
+                try
+                {
+                    File.WriteAllBytes(fileName, originalBytes);
+                }
+                catch (Exception)
+                {
+
+                }
                 return;
             }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace XMLFormatter.Tests
@@ -37,7 +38,11 @@ namespace XMLFormatter.Tests
             return path;
         }
 
-        private static string run(string folder, string arguments, string home = null)
+        /// <summary>
+        /// With fileSizeLimited, bash lets the program write no file past 1 KiB, so a larger write
+        /// fails with an I/O error partway.
+        /// </summary>
+        private static string run(string folder, string arguments, string home = null, bool fileSizeLimited = false)
         {
             ProcessStartInfo psi = new ProcessStartInfo("mono", ("XMLFormatter.exe " + arguments).Trim())
             {
@@ -48,6 +53,11 @@ namespace XMLFormatter.Tests
             };
             if (home != null)
                 psi.Environment["HOME"] = home;
+            if (fileSizeLimited)
+            {
+                psi.Arguments = "-c \"trap '' XFSZ; ulimit -f 1; exec mono " + psi.Arguments + "\"";
+                psi.FileName = "bash";
+            }
 
             using (Process process = Process.Start(psi))
             {
@@ -81,6 +91,20 @@ namespace XMLFormatter.Tests
             Assert.Contains("2 change(s) found in file(s)!", output);
             Assert.Contains("Modified file list:\n\n" + top + "\n" + nested + "\n", output);
             Assert.Contains("1 error(s) found! Please check the log!", output);
+        }
+
+        [Fact]
+        public void FailedSaveWritesTheOriginalBack()
+        {
+            string folder = newFolder();
+            // Formatted, this file grows past the 1 KiB that the run may write.
+            string original = "<r>" + string.Concat(Enumerable.Range(0, 100).Select(i => "<a>" + i + "</a>")) + "</r>";
+            string big = write(folder, "big.xml", original);
+
+            string output = run(folder, "/all", fileSizeLimited: true);
+
+            Assert.Contains("1 error(s) found!", output);
+            Assert.Equal(original, File.ReadAllText(big));
         }
 
         [Theory]
