@@ -130,7 +130,7 @@ namespace XMLFormatter
             
 
             // Replacing an unwanted empty space
-            string[] lines = File.ReadAllLines(fileName);
+            string[] lines = File.ReadAllLines(fileName, xws.Encoding);
             for (int i = 0; i < lines.Length; i++)
             {
                 // XmlWriter writes empty elements as "<a />"; this turns them into "<a/>". It also
@@ -138,12 +138,12 @@ namespace XMLFormatter
                 lines[i] = lines[i].Replace(" />", "/>");
             }
 
-            // The second write goes through StreamWriter's default UTF-8 without a BOM, not the
-            // encoding chosen above, and WriteLine adds a trailing newline to the last line.
+            // The second write keeps the encoding chosen above, UTF-8 without a BOM, and WriteLine
+            // adds a trailing newline to the last line.
             try
             {
                 // Write the formatted content out to the file
-                using (StreamWriter sw = new StreamWriter(fileName))
+                using (StreamWriter sw = new StreamWriter(fileName, false, (xws.Encoding is UTF8Encoding) ? new UTF8Encoding(false) : xws.Encoding))
                 {
                     for (int i = 0; i < lines.Length; i++)
                     {

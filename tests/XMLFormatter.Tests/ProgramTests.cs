@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace XMLFormatter.Tests
@@ -79,6 +80,9 @@ namespace XMLFormatter.Tests
             string nested = write(folder, Path.Combine("sub", "nested.xml"), "<r><x>1</x><y /></r>");
             string tidy = write(folder, "tidy.xml", "<r>\n  <x>1</x>\n</r>\n");
             string broken = write(folder, "broken.xml", "<r><x>");
+            string latin = Path.Combine(folder, "latin.xml");
+            string latinTidy = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>\n<r>\n  <x>caf\u00e9</x>\n</r>\n";
+            File.WriteAllText(latin, latinTidy, Encoding.Latin1);
 
             string output = run(folder, arguments);
 
@@ -86,7 +90,8 @@ namespace XMLFormatter.Tests
             Assert.Equal("<r>\n  <x>1</x>\n  <y/>\n</r>\n", File.ReadAllText(nested));
             Assert.Equal("<r>\n  <x>1</x>\n</r>\n", File.ReadAllText(tidy));
             Assert.Equal("<r><x>", File.ReadAllText(broken));
-            Assert.Contains("4 XML file(s) found!", output);
+            Assert.Equal(latinTidy, File.ReadAllText(latin, Encoding.Latin1));
+            Assert.Contains("5 XML file(s) found!", output);
             Assert.Contains("Error fetching XML!", output);
             Assert.Contains("2 change(s) found in file(s)!", output);
             Assert.Contains("Modified file list:\n\n" + top + "\n" + nested + "\n", output);
