@@ -303,14 +303,13 @@ namespace XMLFormatter
                 if (collectMethod == null)
                     collectMethod = "/all";
 
-                // A second argument other than /f is rejected only when exactly two arguments are
-                // given, so extra arguments after it skip this check.
-                if (!goodLogOptions.Contains(collectMethod) || (!goodCollectMethods.Contains(isLogWrite) && args.Length == 2))
+                // A second argument other than /f is rejected, whatever follows it.
+                if (!goodLogOptions.Contains(collectMethod) || (!goodCollectMethods.Contains(isLogWrite) && args.Length >= 2))
                 {
                     Console.ForegroundColor = ConsoleColor.Green;
                     // With no arguments collectMethod defaults to a valid value, so args[0] always
-                    // exists whenever this line runs.
-                    Console.WriteLine(args[0] + " is not a supported parameter!\n");
+                    // exists whenever this line runs, and args[1] when args[0] is valid.
+                    Console.WriteLine((goodLogOptions.Contains(collectMethod) ? args[1] : args[0]) + " is not a supported parameter!\n");
                     Console.ResetColor();
                     Console.ForegroundColor = ConsoleColor.Yellow;
                     Console.WriteLine("Supported:\n\n\t" + goodLogOptions[0] + " OR " + goodLogOptions[1] + " [" + goodCollectMethods[0] + "] OR " + goodLogOptions[2] + " [" + goodCollectMethods[0] + "] OR " + goodLogOptions[3] + " [" + goodCollectMethods[0] + "]\n");

@@ -151,7 +151,7 @@ namespace XMLFormatter.Tests
 
         [Theory]
         [InlineData("/bogus", "/bogus")]
-        [InlineData("/all /x", "/all")]
+        [InlineData("/all /x", "/x")]
         public void UnsupportedParameterTouchesNoFile(string arguments, string reported)
         {
             string folder = newFolder();
