@@ -244,13 +244,13 @@ namespace XMLFormatter
         {
             string versionNumber = (globalEXEPath == null) ? "Unknown" : new FileInfo(globalEXEPath).LastWriteTime.ToString("yyyy.MM.dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
 
-            List<string> goodCollectMethods = new List<string>();
             List<string> goodLogOptions = new List<string>();
-            goodLogOptions.Add("/?");
-            goodLogOptions.Add("/all");
-            goodLogOptions.Add("/week");
-            goodLogOptions.Add("/today");
-            goodCollectMethods.Add("/f");
+            List<string> goodCollectMethods = new List<string>();
+            goodCollectMethods.Add("/?");
+            goodCollectMethods.Add("/all");
+            goodCollectMethods.Add("/week");
+            goodCollectMethods.Add("/today");
+            goodLogOptions.Add("/f");
 
             try
             {
@@ -304,15 +304,15 @@ namespace XMLFormatter
                     collectMethod = "/all";
 
                 // A second argument other than /f is rejected, whatever follows it.
-                if (!goodLogOptions.Contains(collectMethod) || (!goodCollectMethods.Contains(isLogWrite) && args.Length >= 2))
+                if (!goodCollectMethods.Contains(collectMethod) || (!goodLogOptions.Contains(isLogWrite) && args.Length >= 2))
                 {
                     Console.ForegroundColor = ConsoleColor.Green;
                     // With no arguments collectMethod defaults to a valid value, so args[0] always
                     // exists whenever this line runs, and args[1] when args[0] is valid.
-                    Console.WriteLine((goodLogOptions.Contains(collectMethod) ? args[1] : args[0]) + " is not a supported parameter!\n");
+                    Console.WriteLine((goodCollectMethods.Contains(collectMethod) ? args[1] : args[0]) + " is not a supported parameter!\n");
                     Console.ResetColor();
                     Console.ForegroundColor = ConsoleColor.Yellow;
-                    Console.WriteLine("Supported:\n\n\t" + goodLogOptions[0] + " OR " + goodLogOptions[1] + " [" + goodCollectMethods[0] + "] OR " + goodLogOptions[2] + " [" + goodCollectMethods[0] + "] OR " + goodLogOptions[3] + " [" + goodCollectMethods[0] + "]\n");
+                    Console.WriteLine("Supported:\n\n\t" + goodCollectMethods[0] + " OR " + goodCollectMethods[1] + " [" + goodLogOptions[0] + "] OR " + goodCollectMethods[2] + " [" + goodLogOptions[0] + "] OR " + goodCollectMethods[3] + " [" + goodLogOptions[0] + "]\n");
                     Console.Write("Contact me at xml.helpdesk@tools.example, if you have question!");
                     Console.ResetColor();
                     Console.ReadKey();
