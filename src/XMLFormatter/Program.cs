@@ -210,21 +210,21 @@ namespace XMLFormatter
         public static void makeShortCut(string parameter)
         {
             string shortCutFilePath = null;
-            string directorySeparatorSignRemoved = null;
+            string folderName = null;
 
             // Takes the last folder name of the exe's directory, e.g. "C:\Tools\Data" gives
             // "Data". A drive root like "C:\" gives "" and falls to the branch without a suffix.
-            directorySeparatorSignRemoved = ((globalPath.Split(Path.DirectorySeparatorChar)).ToList()).Last();
+            folderName = globalPath.Split(Path.DirectorySeparatorChar).Last();
 
             // parameter.Substring(1) drops the leading '/', so "/all" in folder "Data" becomes
             // "all_Data.lnk" on the desktop.
-            if (directorySeparatorSignRemoved != null && directorySeparatorSignRemoved != "")
-                shortCutFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), parameter.Substring(1, parameter.Length - 1) + "_" + directorySeparatorSignRemoved + ".lnk");
+            if (folderName != null && folderName != "")
+                shortCutFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), parameter.Substring(1, parameter.Length - 1) + "_" + folderName + ".lnk");
             else
                 shortCutFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), parameter.Substring(1, parameter.Length - 1) + ".lnk");
 
             // An existing shortcut is never overwritten, so an old target path stays.
-            if (!System.IO.File.Exists(shortCutFilePath))
+            if (!File.Exists(shortCutFilePath))
             {
                 IWshRuntimeLibrary.WshShell shell = new IWshRuntimeLibrary.WshShell();
 
