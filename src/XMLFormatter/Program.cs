@@ -329,30 +329,30 @@ namespace XMLFormatter
                     Console.WriteLine("For more info, call this app with /? parameter!\n");
                     Console.ResetColor();
 
-                    FileInfo[] xMLFiles=null;
-                    string[] xMLFileNames = null;
+                    FileInfo[] xmlFiles=null;
+                    string[] xmlFileNames = null;
 
                     if (collectMethod == "/today")
                     {
                         // This is a rolling 24 hours before now, not since midnight. /week uses
                         // the last 7 days in the same way.
-                        xMLFiles = Directory.GetFiles(globalPath, "*.xml", SearchOption.AllDirectories).Select(x => new FileInfo(x)).Where(x => x.LastWriteTime >= DateTime.Now.AddDays(-1)).ToArray();
-                        xMLFileNames = xMLFiles.Select(x => x.FullName).ToArray();
+                        xmlFiles = Directory.GetFiles(globalPath, "*.xml", SearchOption.AllDirectories).Select(x => new FileInfo(x)).Where(x => x.LastWriteTime >= DateTime.Now.AddDays(-1)).ToArray();
+                        xmlFileNames = xmlFiles.Select(x => x.FullName).ToArray();
                     }
                     else if (collectMethod == "/week")
                     {
-                        xMLFiles = Directory.GetFiles(globalPath, "*.xml", SearchOption.AllDirectories).Select(x => new FileInfo(x)).Where(x => x.LastWriteTime >= DateTime.Now.AddDays(-7)).ToArray();
-                        xMLFileNames = xMLFiles.Select(x => x.FullName).ToArray();
+                        xmlFiles = Directory.GetFiles(globalPath, "*.xml", SearchOption.AllDirectories).Select(x => new FileInfo(x)).Where(x => x.LastWriteTime >= DateTime.Now.AddDays(-7)).ToArray();
+                        xmlFileNames = xmlFiles.Select(x => x.FullName).ToArray();
                     }
                     else if (collectMethod == "/all")
                     {
-                        xMLFiles = Directory.GetFiles(globalPath, "*.xml", SearchOption.AllDirectories).Select(x => new FileInfo(x)).ToArray();
-                        xMLFileNames = xMLFiles.Select(x => x.FullName).ToArray();
+                        xmlFiles = Directory.GetFiles(globalPath, "*.xml", SearchOption.AllDirectories).Select(x => new FileInfo(x)).ToArray();
+                        xmlFileNames = xmlFiles.Select(x => x.FullName).ToArray();
                     }
 
-                    // xMLFiles is never null here because the validation above only lets /all,
+                    // xmlFiles is never null here because the validation above only lets /all,
                     // /week and /today through.
-                    if (xMLFiles.Length == 0)
+                    if (xmlFiles.Length == 0)
                     {
                         if (isLogWrite != null)
                             writeInFile("No XML file found!", false);
@@ -365,18 +365,18 @@ namespace XMLFormatter
                     else
                     {
                         if (isLogWrite != null)
-                            writeInFile(xMLFiles.Length + " XML file(s) found!\n", false);
+                            writeInFile(xmlFiles.Length + " XML file(s) found!\n", false);
 
                         Console.ForegroundColor = ConsoleColor.Cyan;
-                        Console.WriteLine(xMLFiles.Length + " XML file(s) found!\n");
+                        Console.WriteLine(xmlFiles.Length + " XML file(s) found!\n");
                         Console.ResetColor();
 
-                        foreach (string xMLName in xMLFileNames)
+                        foreach (string xmlName in xmlFileNames)
                         {
                             if (isLogWrite != null)
-                                writeInFile("Analyzing file -> " + xMLName, true);
-                            Console.Write("Analyzing file -> " + xMLName);
-                            formatCode(xMLName);
+                                writeInFile("Analyzing file -> " + xmlName, true);
+                            Console.Write("Analyzing file -> " + xmlName);
+                            formatCode(xmlName);
                         }
 
                         Console.ForegroundColor = ConsoleColor.Cyan;
@@ -398,14 +398,14 @@ namespace XMLFormatter
                     // Exits with a clean message only when nothing failed. The else branch also
                     // needs at least one file, since the no-files case has already waited for a
                     // key.
-                    if (errorNum == 0 && xMLFiles.Length != 0)
+                    if (errorNum == 0 && xmlFiles.Length != 0)
                     {
                         if (isLogWrite != null)
                             writeInFile("\nDone!", true);
                         Console.Write("\n\nDone!\n\nPress any key to exit...");
                         Console.ReadKey();
                     }
-                    else if (xMLFiles.Length != 0)
+                    else if (xmlFiles.Length != 0)
                     {
                         if (isLogWrite != null)
                             writeInFile("\nDone!\n\n" + errorNum + " error(s) found! Please check the log!", true);
