@@ -388,7 +388,7 @@ namespace XMLFormatter
 
                     if(modifCounter > 0)
                     {
-                        string printableText = String.Join(Environment.NewLine, modifiedFilesList.ToArray());
+                        string printableText = String.Join(Environment.NewLine, modifiedFilesList);
                         if (isLogWrite != null)
                             writeInFile("\nModified file list:\n\n"+ printableText, true);
                         Console.WriteLine("\nModified file list:\n");
